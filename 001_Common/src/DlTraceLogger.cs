@@ -32,7 +32,7 @@ namespace Common
                     LogFilename += ".log";
             }
             
-            InitTrace(null, false, true);
+            InitTrace(null, false, useActiveTraceFileListener);
             if (machineName == null) machineName = Environment.MachineName;
         }
 

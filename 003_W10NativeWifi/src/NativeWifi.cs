@@ -41,14 +41,15 @@ namespace W10NativeWifi
 				// With no adapters the result is empty and the cache is left as it was.
 				if (deviceInformationCollection.Count <= 0) return scannedFilteredWiFiDeets;
 				// The cache is reused unless it is still empty or forceRefresh is set; adapters
-				// are still looked up on every call.
+				// are still looked up on every call. A refresh starts from an empty cache.
 				if (CachedWiFiAvailableNetworks is null || forceRefresh)
 				{
+					CachedWiFiAvailableNetworks = null;
 					foreach (var deviceInformation in deviceInformationCollection)
 					{
 						var firstAdapter = await WiFiAdapter.FromIdAsync(deviceInformation.Id);
 						Log?.DebugTraceWrite("Scanning Device: " + deviceInformation.Name);
-						firstAdapter.ScanAsync();
+						await firstAdapter.ScanAsync();
 						if (CachedWiFiAvailableNetworks == null)
 							CachedWiFiAvailableNetworks = new List<WiFiAvailableNetwork>(firstAdapter.NetworkReport.AvailableNetworks);
 						else
@@ -119,10 +120,10 @@ namespace W10NativeWifi
 			{
 				get
 				{
-					// Integer division first, then floating division. 2432000 gives 2375, then
-					// about 2.32, which reports "2.4 Ghz"; 5180000 gives 5058, then about 4.94,
-					// which reports "5 Ghz".
-					var calculatedChannel = ChannelCenterFrequencyInKilohertz / 1024 / 1024.0;
+					// Integer division first, then floating division. 2432000 gives 2432, then
+					// 2.432, which reports "2.4 Ghz"; 5180000 gives 5180, then 5.18, which reports
+					// "5 Ghz".
+					var calculatedChannel = ChannelCenterFrequencyInKilohertz / 1000 / 1000.0;
 					if (calculatedChannel >= 2 && calculatedChannel < 3)
 						return "2.4 Ghz";
 					if (calculatedChannel >= 4 && calculatedChannel < 6)
