@@ -1,4 +1,3 @@
-using MaterialDesignThemes.Wpf;
 using NetworkMonitor.Classes.DLNetworkInterfaces;
 using System;
 using System.Collections.ObjectModel;
@@ -81,12 +80,11 @@ namespace NetworkMonitor.UI.UC {
                 if (value.NicName == null) return;
                 selectedAdapter = value;
                 if (selectedAdapter.MacAddress != null) {
-                    // Each character becomes its ASCII byte as two hex digits, joined by '-'. For
-                    // example, "AB" gives "41-42", and a non-ASCII character gives "3F". The
-                    // instance is changed in place, so assigning the same object again encodes the
-                    // joined text again.
+                    // The hex digits are joined in pairs by '-', so "001122AABBCC" gives
+                    // "00-11-22-AA-BB-CC". The instance is changed in place; assigning the same
+                    // object again gives the same text.
                     selectedAdapter.MacAddress = string.Join("-",
-                        Encoding.ASCII.GetBytes(selectedAdapter.MacAddress).Select(x => x.ToString("X2")));
+                        selectedAdapter.MacAddress.Replace("-", "").Chunk(2).Select(x => new string(x)));
                 }
                 NotifyPropertyChanged();
                 PopulateValuesInCollection();
