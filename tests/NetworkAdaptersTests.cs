@@ -98,5 +98,25 @@ There are 2 interfaces on the system:
             Assert.Equal(new[] { "Ethernet" }, NetworkAdapters.FilterHyperV(adapters, true).Select(a => a.NicName));
             Assert.Equal(2, NetworkAdapters.FilterHyperV(adapters, false).Count());
         }
+
+        [Fact]
+        public void LowWifiSpeedIsWarnedOfOnceEachTimeAConnectedWifiAdapterFallsUnderTheThreshold()
+        {
+            var wifi = new NicUsage { NicName = "Wi-Fi", IsWifiConnected = true, NetworkSpeedRxMbps = 100 };
+            var slowEthernet = new NicUsage { NicName = "Ethernet", NetworkSpeedRxMbps = 10 };
+            var adapters = new[] { slowEthernet, wifi };
+            var warning = new LowWifiSpeedWarning();
+
+            Assert.Null(warning.Check(adapters, 20));
+            wifi.NetworkSpeedRxMbps = 19;
+            Assert.Same(wifi, warning.Check(adapters, 20));
+            Assert.Null(warning.Check(adapters, 20));
+            Assert.Same(wifi, warning.SlowAdapter);
+            wifi.NetworkSpeedRxMbps = 20;
+            Assert.Null(warning.Check(adapters, 20));
+            Assert.Null(warning.SlowAdapter);
+            wifi.NetworkSpeedRxMbps = 5;
+            Assert.Same(wifi, warning.Check(adapters, 20));
+        }
     }
 }

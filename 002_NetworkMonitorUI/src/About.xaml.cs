@@ -419,7 +419,7 @@ namespace NetworkMonitor.UI
 
         private void DebugNativeWifiTest_Click(object sender, RoutedEventArgs e)
         {
-            W10NativeWifi.NativeWifi nativeWifi = new(null);
+            W10NativeWifi.NativeWifi nativeWifi = new(Log);
             nativeWifi.GetConnectionStatsAsync(false);
         }
 

@@ -44,14 +44,12 @@ namespace NetworkMonitor.UI.UC {
             // Change Log
             try {
                 ChangeLogContent = File.ReadAllText(ChangeLogFile);
-                
-                // The TextBox is filled directly here. On failure only ChangeLogContent receives
-                // the message.
-                TextBlockContent.Text = ChangeLogContent;
             } catch (Exception) {
 
                 ChangeLogContent = "Oops! Could not read ChangeLog file";
             }
+            // The TextBox is filled directly here, with the log or the failure message.
+            TextBlockContent.Text = ChangeLogContent;
             // ChangeLogContent is an auto-property, so it is announced explicitly in both
             // outcomes.
             OnPropertyChanged(nameof(ChangeLogContent));

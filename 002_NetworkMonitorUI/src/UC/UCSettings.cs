@@ -11,6 +11,7 @@ namespace NetworkMonitor.UI.UC {
     public partial class UCSettings : UserControl {
         public UCSettings() {
             InitializeComponent();
+            DataContext = Settings.AppSettings;
             // During construction the control is usually not in a window yet, so this may be null;
             // _attachToHost retries the lookup in each handler.
             this.ParentWindow = (MainWindowV2)Window.GetWindow(this);
@@ -26,7 +27,16 @@ namespace NetworkMonitor.UI.UC {
 
         private readonly PropertyWrapper Settings = new();
 
-        public void InitSettings() { }
+        /// <summary>
+        /// Applies the stored settings to the window that hosts the panel.
+        /// </summary>
+        public void InitSettings() {
+            _attachToHost();
+            ParentWindow.TurnDarkMode(Settings.AppSettings.DarkMode, true);
+            ParentWindow.SetChartVisibility();
+            ParentWindow.SaveSliderValue(false, true);
+            ParentWindow.AutoUpdateAdapterSpeedSet();
+        }
 
         private void _attachToHost() {
             // The lookup is kept once found, so the window is resolved only on the first call that
