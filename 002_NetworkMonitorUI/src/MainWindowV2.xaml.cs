@@ -196,6 +196,8 @@ namespace NetworkMonitor.UI
                     NetworkAdapters.ReadTraffic(chosenAdapter);
                     AddChartSample(chosenAdapter.BytesReceivedPerSecond, chosenAdapter.BytesSentPerSecond);
                 }
+                // With the warning off, a warning still shown is cleared.
+                if (!AppSettings.LowSpeedWarning) WarnOnLowWifiSpeed(new List<NicUsage>());
                 if (!AppSettings.AutoUpdateAdapterSpeed && !AppSettings.LowSpeedWarning) return;
                 var adapters = await ReadAdaptersAsync(false);
                 if (AppSettings.AutoUpdateAdapterSpeed) ShowAdapters(adapters);
