@@ -29,9 +29,10 @@ namespace Tests
                 Console2.WriteLine("<%Red%>red <%B-Blue%>on blue<%Default%> plain");
                 Console2.Write("<%Green%>no newline");
                 Console2.WriteLine(null);
+                Console2.WriteLine(" <%Red%>100 <% done");
             });
 
-            Assert.Equal("red on blue plain" + Environment.NewLine + "no newline", output);
+            Assert.Equal("red on blue plain" + Environment.NewLine + "no newline 100 <% done" + Environment.NewLine, output);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using W10NativeWifi;
 using Windows.Devices.WiFi;
@@ -63,6 +64,20 @@ namespace Tests
             Assert.Equal(4, (await nativeWifi.GetConnectionStatsAsync(forceRefresh: true)).Single().SignalBars);
         }
 
+        [Fact]
+        public async Task ASecondCallWaitsForTheFirstWithoutBlockingItsThread()
+        {
+            InstallAdapter("1", Network("Home", "aa:00:00:00:00:01"));
+            var nativeWifi = new NativeWifi();
+            // One task at a time, as on a window's UI thread: the first call resumes on it.
+            var uiThread = new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler;
+
+            var both = await Task.Factory.StartNew(() => Task.WhenAll(nativeWifi.GetConnectionStatsAsync(), nativeWifi.GetConnectionStatsAsync()),
+                CancellationToken.None, TaskCreationOptions.None, uiThread).Unwrap().WaitAsync(TimeSpan.FromSeconds(10));
+
+            Assert.All(both, networks => Assert.Equal("Home", networks.Single().Ssid));
+        }
+
         [Theory]
         [InlineData(2432000, "2.4 Ghz")]
         [InlineData(5180000, "5 Ghz")]
@@ -75,7 +90,7 @@ namespace Tests
         [Theory]
         [InlineData(0, "WifiStrengthOutline")]
         [InlineData(3, "WifiStrength3")]
-        [InlineData(5, "WifiStrengthOffOutline")]
+        [InlineData(5, "WifiStrength4")]
         public void NamesTheSignalBarIcon(byte bars, string icon)
         {
             Assert.Equal(icon, new NativeWifi.ScannedFilteredWifiDetails { SignalBars = bars }.SignalBarsKind);

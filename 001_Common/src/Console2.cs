@@ -58,11 +58,11 @@ namespace Common
             // A null message writes nothing, not even the newline.
             if (msg == null) { return; }
 
-            // Only callers passing true wait for the flag. Every call clears it, so an unwaiting
-            // write can still run beside a waiting one.
+            // Only callers passing true wait for the flag, and each takes it atomically. Every call
+            // clears it, so an unwaiting write can still run beside a waiting one.
             if (respectOtherThreads)
             {
-                while (!_writeDone)
+                while (!Interlocked.CompareExchange(ref _writeDone, false, true))
                 {
                     Thread.Sleep(1);
                 }
@@ -81,7 +81,8 @@ namespace Common
             }
 
             // https://stackoverflow.com/questions/12176250/find-all-positions-of-a-substring-in-a-larger-string-in-c-sharp
-            var allIndexes = msg.AllIndexesOf("<%");
+            // A "<%" with no "%>" after it is no marker and is written as it stands.
+            var allIndexes = msg.AllIndexesOf("<%").Where(ind => msg.IndexOf("%>", ind + 2) >= 0);
 
             if (allIndexes.Any())
             {
@@ -119,8 +120,8 @@ namespace Common
 
                     if (noColorSection)
                     {
-                        // "B-" anywhere in the marker selects the background. An unparsable name
-                        // falls back to Gray for either colour.
+                        // "B-" anywhere in the marker selects the background. "Default" resets the
+                        // colours; any other unparsable name falls back to Gray for either colour.
                         if (stripedSections[sectionIndex].Color.Contains("B-"))
                         {
                             // Parsing ignores case, so "<%red%>" and "<%Red%>" give the same
@@ -138,7 +139,7 @@ namespace Common
                         else
                         {
                             if (Enum.TryParse(stripedSections[sectionIndex].Color.Replace("B-", "")
-                                , true, out ConsoleColor cc))
+                                , true, out ConsoleColor cc) || stripedSections[sectionIndex].Color == "Default")
                             {
                                 // This comparison is case-sensitive, unlike the parse above.
                                 if (stripedSections[sectionIndex].Color != "Default")

@@ -85,8 +85,8 @@ namespace Common
                 if (logFilename != null)
                     LogFilename = logFilename;
 
-                if (ImplementLogFilenameDateSuffix)
-                    LogFilename = AddSuffixToLogFilename();
+                // LogFilename keeps the name without the date, so a later call dates it only once.
+                string datedLogFilename = ImplementLogFilenameDateSuffix ? AddSuffixToLogFilename() : LogFilename;
 
 
                 // When existing listeners are kept, removeDefault starts true, so a file listener
@@ -112,7 +112,7 @@ namespace Common
                     // The log folder is named after the running executable without its extension,
                     // under the user's application data folder.
                     string logFileName = Path.GetFileNameWithoutExtension(Process.GetCurrentProcess().MainModule.FileName);
-                    string logFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), logFileName, LogFilename);
+                    string logFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), logFileName, datedLogFilename);
 
 
                     FullLogPath = logFilePath;

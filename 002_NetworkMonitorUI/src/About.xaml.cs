@@ -81,7 +81,7 @@ namespace NetworkMonitor.UI
                 ReportError(ex);
             }
 
-            // Both timers start here and run until closing sets IsClosing.
+            // Both timers start here and run until the window closes, which disposes them.
             timer = new System.Timers.Timer(1000);
             timer.Elapsed += Timer_Elapsed;
             timer.Start();
@@ -344,7 +344,7 @@ namespace NetworkMonitor.UI
                 RedirectStandardOutput = true,
                 WindowStyle = ProcessWindowStyle.Minimized
             };
-            Process p = Process.Start(startInfo);
+            using Process p = Process.Start(startInfo);
             // ReadToEnd blocks the UI thread until netsh exits.
             var output = p.StandardOutput.ReadToEnd();
 
@@ -357,7 +357,8 @@ namespace NetworkMonitor.UI
             {
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    this.TaskbarItemInfo.ProgressValue = (double)value; ;
+                    // The taskbar takes 0 to 1, so the percent is divided by 100.
+                    this.TaskbarItemInfo.ProgressValue = value / 100;
                     this.TaskbarItemInfo.ProgressState = pstate;
 
                 }));
@@ -414,7 +415,7 @@ namespace NetworkMonitor.UI
                 RedirectStandardOutput = false,
                 WindowStyle = ProcessWindowStyle.Normal
             };
-            Process.Start(startInfo);
+            using Process p = Process.Start(startInfo);
         }
 
         private void DebugNativeWifiTest_Click(object sender, RoutedEventArgs e)
@@ -427,6 +428,8 @@ namespace NetworkMonitor.UI
         {
             // The change log window has no owner, so it is closed here explicitly.
             IsClosing = true;
+            timer.Dispose();
+            fastTimer.Dispose();
             if (_changeLogWindow != null)
             {
                 _changeLogWindow.Close();

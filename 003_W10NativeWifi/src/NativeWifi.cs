@@ -25,15 +25,13 @@ namespace W10NativeWifi
 
 		private List<WiFiAvailableNetwork> CachedWiFiAvailableNetworks { get; set; }
 
-		private bool _isScanningWifiNetworks;
+		private readonly SemaphoreSlim _scanningWifiNetworks = new(1, 1);
 
 		public async Task<List<ScannedFilteredWifiDetails>> GetConnectionStatsAsync(bool forceRefresh = false)
 		{
-			// Waits while another call holds the flag; the finally block always clears it, even
-			// after an error.
-			while (_isScanningWifiNetworks)
-				Thread.Sleep(0);
-			_isScanningWifiNetworks = true;
+			// Waits, without blocking the thread, while another call scans; the finally block
+			// always releases it, even after an error.
+			await _scanningWifiNetworks.WaitAsync();
 			var scannedFilteredWiFiDeets = new List<ScannedFilteredWifiDetails>();
 			try
 			{
@@ -98,7 +96,7 @@ namespace W10NativeWifi
 			}
 			finally
 			{
-				_isScanningWifiNetworks = false;
+				_scanningWifiNetworks.Release();
 			}
 
 			return scannedFilteredWiFiDeets;
@@ -153,10 +151,10 @@ namespace W10NativeWifi
 				{
 					if (SignalBars == 0)
 						return "WifiStrengthOutline";
-					// Bars 1 to 4 map to WifiStrength1 to WifiStrength4. 5 and above map to the
-					// "off" outline.
-					if (SignalBars > 0 && SignalBars < 5)
-						return $"WifiStrength{SignalBars}";
+					// Bars 1 to 4 map to WifiStrength1 to WifiStrength4, and the maximum of 5 to
+					// WifiStrength4 too. Above 5 maps to the "off" outline.
+					if (SignalBars > 0 && SignalBars <= 5)
+						return $"WifiStrength{Math.Min((int)SignalBars, 4)}";
 					return "WifiStrengthOffOutline";
 
 
