@@ -88,25 +88,18 @@ namespace Common
             {
                 // Sized to the number of "<%" occurrences, which is also how many entries the loop
                 // below fills.
-                var stripedSections = new StartEndColor[allIndexes.Count()];
+                var strippedSections = new StartEndColor[allIndexes.Count()];
 
-                var colorTriples1 = from ind in allIndexes.Cast<int>()
-                                    let endInd = msg.IndexOf("%>", ind + 2)
-                                    select new { ci = ind, endIndex = endInd};
-
-                var colorTriples2 = from ind in colorTriples1
-                                    let stripColor = msg.Substring(ind.ci + 2, ind.endIndex - ind.ci - 2)
-                                    select new { ci = ind, stripColor };
-
-                var colorTriples = from clr in colorTriples2
-                                   select (clr.ci.ci, clr.ci.endIndex, clr.stripColor);
+                var colorTriples = from ind in allIndexes
+                                   let endInd = msg.IndexOf("%>", ind + 2)
+                                   select (ind, endInd, stripColor: msg.Substring(ind + 2, endInd - ind - 2));
 
                 var sectionIndex = 0;
                 foreach (var (ind, endInd, stripColor) in colorTriples)
                 {
-                    stripedSections[sectionIndex].StartPos = ind;
-                    stripedSections[sectionIndex].EndPos = endInd;
-                    stripedSections[sectionIndex].Color = stripColor;
+                    strippedSections[sectionIndex].StartPos = ind;
+                    strippedSections[sectionIndex].EndPos = endInd;
+                    strippedSections[sectionIndex].Color = stripColor;
                     sectionIndex++;
                 }
 
@@ -114,19 +107,19 @@ namespace Common
                 for (var i = 0; i < msg.Length; ++i)
                 {
                     // skip section if part of next substring is found
-                    var noColorSection = (sectionIndex < stripedSections.Length
-                                && i >= stripedSections[sectionIndex].StartPos
-                                && i <= stripedSections[sectionIndex].EndPos + 2);
+                    var inColorSection = (sectionIndex < strippedSections.Length
+                                && i >= strippedSections[sectionIndex].StartPos
+                                && i <= strippedSections[sectionIndex].EndPos + 2);
 
-                    if (noColorSection)
+                    if (inColorSection)
                     {
                         // "B-" anywhere in the marker selects the background. "Default" resets the
                         // colours; any other unparsable name falls back to Gray for either colour.
-                        if (stripedSections[sectionIndex].Color.Contains("B-"))
+                        if (strippedSections[sectionIndex].Color.Contains("B-"))
                         {
                             // Parsing ignores case, so "<%red%>" and "<%Red%>" give the same
                             // colour.
-                            if (Enum.TryParse(stripedSections[sectionIndex].Color.Replace("B-", "")
+                            if (Enum.TryParse(strippedSections[sectionIndex].Color.Replace("B-", "")
                                 , true, out ConsoleColor cc))
                             {
                                 Console.BackgroundColor = cc;
@@ -138,11 +131,11 @@ namespace Common
                         }
                         else
                         {
-                            if (Enum.TryParse(stripedSections[sectionIndex].Color.Replace("B-", "")
-                                , true, out ConsoleColor cc) || stripedSections[sectionIndex].Color == "Default")
+                            if (Enum.TryParse(strippedSections[sectionIndex].Color.Replace("B-", "")
+                                , true, out ConsoleColor cc) || strippedSections[sectionIndex].Color == "Default")
                             {
                                 // This comparison is case-sensitive, unlike the parse above.
-                                if (stripedSections[sectionIndex].Color != "Default")
+                                if (strippedSections[sectionIndex].Color != "Default")
                                 {
                                     Console.ForegroundColor = cc;
                                 }
@@ -159,8 +152,8 @@ namespace Common
 
                         // Skips the whole marker. For "<%Red%>x" StartPos is 0 and EndPos is 5, so
                         // i becomes 6 and the loop's ++i lands on 'x' at 7.
-                        i += stripedSections[sectionIndex].EndPos
-                            - stripedSections[sectionIndex].StartPos + 1;
+                        i += strippedSections[sectionIndex].EndPos
+                            - strippedSections[sectionIndex].StartPos + 1;
 
                         sectionIndex++;
                     }
