@@ -111,8 +111,8 @@ namespace Common
                 {
                     // The log folder is named after the running executable without its extension,
                     // under the user's application data folder.
-                    string logFileName = Path.GetFileNameWithoutExtension(Process.GetCurrentProcess().MainModule.FileName);
-                    string logFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), logFileName, datedLogFilename);
+                    string logFolderName = Path.GetFileNameWithoutExtension(Process.GetCurrentProcess().MainModule.FileName);
+                    string logFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), logFolderName, datedLogFilename);
 
 
                     FullLogPath = logFilePath;
