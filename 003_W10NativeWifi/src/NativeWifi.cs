@@ -45,16 +45,13 @@ namespace W10NativeWifi
 					CachedWiFiAvailableNetworks = null;
 					foreach (var deviceInformation in deviceInformationCollection)
 					{
-						var firstAdapter = await WiFiAdapter.FromIdAsync(deviceInformation.Id);
+						var wiFiAdapter = await WiFiAdapter.FromIdAsync(deviceInformation.Id);
 						Log?.DebugTraceWrite("Scanning Device: " + deviceInformation.Name);
-						await firstAdapter.ScanAsync();
+						await wiFiAdapter.ScanAsync();
 						if (CachedWiFiAvailableNetworks == null)
-							CachedWiFiAvailableNetworks = new List<WiFiAvailableNetwork>(firstAdapter.NetworkReport.AvailableNetworks);
+							CachedWiFiAvailableNetworks = new List<WiFiAvailableNetwork>(wiFiAdapter.NetworkReport.AvailableNetworks);
 						else
-						{
-							var newFoundNetworks = new List<WiFiAvailableNetwork>(firstAdapter.NetworkReport.AvailableNetworks);
-							CachedWiFiAvailableNetworks.AddRange(newFoundNetworks);
-						}
+							CachedWiFiAvailableNetworks.AddRange(wiFiAdapter.NetworkReport.AvailableNetworks);
 					}
 
 					// Sorting by Bssid puts repeated router addresses next to each other, which
@@ -64,25 +61,25 @@ namespace W10NativeWifi
 				}
 
 				var lastBssid = "";
-				foreach (var networkReport in CachedWiFiAvailableNetworks)
+				foreach (var availableNetwork in CachedWiFiAvailableNetworks)
 				{
-					if (string.IsNullOrWhiteSpace(networkReport.Ssid)) continue;
+					if (string.IsNullOrWhiteSpace(availableNetwork.Ssid)) continue;
 					// Only the first entry for each Bssid is kept.
-					if (networkReport.Bssid == lastBssid) continue;
+					if (availableNetwork.Bssid == lastBssid) continue;
 					var scanData = new ScannedFilteredWifiDetails
 					{
-						Ssid = networkReport.Ssid,
-						SignalBars = networkReport.SignalBars,
-						ChannelCenterFrequencyInKilohertz = networkReport.ChannelCenterFrequencyInKilohertz,
-						Bssid = networkReport.Bssid,
-						Uptime = networkReport.Uptime,
-						PhyKind = networkReport.PhyKind,
-						Authentication = networkReport.SecuritySettings.NetworkAuthenticationType.ToString(),
-						DecibelMilliwatts = networkReport.NetworkRssiInDecibelMilliwatts,
+						Ssid = availableNetwork.Ssid,
+						SignalBars = availableNetwork.SignalBars,
+						ChannelCenterFrequencyInKilohertz = availableNetwork.ChannelCenterFrequencyInKilohertz,
+						Bssid = availableNetwork.Bssid,
+						Uptime = availableNetwork.Uptime,
+						PhyKind = availableNetwork.PhyKind,
+						Authentication = availableNetwork.SecuritySettings.NetworkAuthenticationType.ToString(),
+						DecibelMilliwatts = availableNetwork.NetworkRssiInDecibelMilliwatts,
 					};
 					// This is set before the uptime check, so an entry dropped for low uptime
 					// still hides later entries with the same Bssid.
-					lastBssid = networkReport.Bssid;
+					lastBssid = availableNetwork.Bssid;
 					// Entries that have been up for less than a second are dropped.
 					if (scanData.Uptime.TotalSeconds < 1) continue;
 					scannedFilteredWiFiDeets.Add(scanData);
