@@ -44,9 +44,9 @@ namespace NetworkMonitor.UI.UC {
             
             // OriginalSource is the focused ListViewItem, whose Content is the bound KeyValue. The
             // result is tab-separated, for example "Channel\t6".
-            var lvi = (e.OriginalSource as System.Windows.Controls.ContentControl)?.Content as KeyValue;
-            if (lvi != null) {
-                Clipboard.SetText(lvi.Key + "\t" + lvi.Value);
+            var keyValue = (e.OriginalSource as System.Windows.Controls.ContentControl)?.Content as KeyValue;
+            if (keyValue != null) {
+                Clipboard.SetText(keyValue.Key + "\t" + keyValue.Value);
             }
         }
 
