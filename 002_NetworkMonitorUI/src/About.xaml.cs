@@ -380,10 +380,9 @@ namespace NetworkMonitor.UI
 
         private void DebugMenuProgress_Click(object sender, RoutedEventArgs e)
         {
-            TaskbarItemInfo taskbarItemInfo = new();
             // The window has no TaskbarItemInfo in XAML, so one is created before
             // UpdateTaskbarPercent uses it.
-            TaskbarItemInfo = taskbarItemInfo;
+            TaskbarItemInfo = new();
             UpdateTaskbarPercent(50, TaskbarItemProgressState.Error);
         }
 
@@ -436,7 +435,7 @@ namespace NetworkMonitor.UI
             }
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void ButtonChangeLog_Click(object sender, RoutedEventArgs e)
         {
             // An open change log window is reused. Its Closed handler clears the field, so the
             // next click builds a new one.
